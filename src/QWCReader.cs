@@ -399,35 +399,35 @@ namespace QBWebConnector
             // If we are using a REST API then check the required parameters and fail is an element is missing
             if (m_appType == "REST")
             {
-                if (m_rest_serverVersionURL == null)
+                if (m_rest_serverVersionURL == "")
                 {
                     throw new Exception("Web Service Description is missing serverVersion field");
                 }
-                if (m_rest_clientVersionURL == null)
+                if (m_rest_clientVersionURL == "")
                 {
                     throw new Exception("Web Service Description is missing clientVersion field");
                 }
-                if (m_rest_authenticateURL == null)
+                if (m_rest_authenticateURL == "")
                 {
                     throw new Exception("Web Service Description is missing authenticate field");
                 }
-                if (m_rest_connectionErrorURL == null)
+                if (m_rest_connectionErrorURL == "")
                 {
                     throw new Exception("Web Service Description is missing connectionError field");
                 }
-                if (m_rest_sendRequestXMLURL == null)
+                if (m_rest_sendRequestXMLURL == "")
                 {
                     throw new Exception("Web Service Description is missing sendRequestXML field");
                 }
-                if (m_rest_receiveResponseXMLURL == null)
+                if (m_rest_receiveResponseXMLURL == "")
                 {
                     throw new Exception("Web Service Description is missing receiveResponseXML field");
                 }
-                if (m_rest_getLastErrorURL == null)
+                if (m_rest_getLastErrorURL == "")
                 {
                     throw new Exception("Web Service Description is missing getLastError field");
                 }
-                if (m_rest_closeConnectionURL == null)
+                if (m_rest_closeConnectionURL == "")
                 {
                     throw new Exception("Web Service Description is missing closeConnection field");
                 }

@@ -69,6 +69,9 @@ public class QWCReaderTests
     [InlineData("<QBWCXML/>", "QWC XML has no inner data!")]
     [InlineData("<QBWCXML><AppURL>https://a.example.com/</AppURL></QBWCXML>", "Web Service Description is missing AppName field")]
     [InlineData("<QBWCXML><AppName>x</AppName><AppID>1</AppID></QBWCXML>", "Web Service Description is missing AppURL field")]
+    [InlineData("<QBWCXML><AppName>x</AppName><AppSupport>https://a.example.com/</AppSupport>" + Mandatory +
+        "<RestResources><serverVersionURL>https://a.example.com/sv</serverVersionURL></RestResources></QBWCXML>",
+        "Web Service Description is missing clientVersion field")]
     public void RefusesBadQwc(string qwc, string message)
     {
         Exception e = Assert.Throws<Exception>(() => new QWCReader(qwc, false));
