@@ -67,7 +67,6 @@ public class QWCReaderTests
     [Theory]
     [InlineData("<Settings><AppName>x</AppName></Settings>", "Unexpected root doc: Settings")]
     [InlineData("<QBWCXML/>", "QWC XML has no inner data!")]
-    [InlineData("<QBWCXML><AppURL>https://a.example.com/</AppURL></QBWCXML>", "Web Service Description is missing AppName field")]
     [InlineData("<QBWCXML><AppName>x</AppName><AppID>1</AppID></QBWCXML>", "Web Service Description is missing AppURL field")]
     [InlineData("<QBWCXML><AppName>x</AppName><AppSupport>https://a.example.com/</AppSupport>" + Mandatory +
         "<RestResources><serverVersionURL>https://a.example.com/sv</serverVersionURL></RestResources></QBWCXML>",
@@ -80,10 +79,11 @@ public class QWCReaderTests
     }
 
     [Fact]
-    public void LogsMissingAppName()
+    public void RefusesMissingAppNameAndLogsIt()
     {
-        Assert.Throws<Exception>(() => new QWCReader("<QBWCXML><AppID>lost-name</AppID></QBWCXML>", false));
+        Exception e = Assert.Throws<Exception>(() => new QWCReader("<QBWCXML><AppID>lost-name</AppID></QBWCXML>", false));
 
+        Assert.Equal("Web Service Description is missing AppName field", e.Message);
         Assert.Contains("Appname is null", File.ReadAllText(LogFile));
     }
 
