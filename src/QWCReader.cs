@@ -103,7 +103,7 @@ namespace QBWebConnector
             }
             else
             {
-                Byte[] byteArray = Encoding.ASCII.GetBytes(input);
+                Byte[] byteArray = Encoding.UTF8.GetBytes(input);
                 MemoryStream ms = new MemoryStream(byteArray, false);
                 using (XmlReader reader = XmlReader.Create(ms, settings))
                 {
@@ -176,6 +176,10 @@ namespace QBWebConnector
 
                     case "AppURL":
                         mAppURL = nav.Value.Trim();
+                        break;
+
+                    case "AppVersion":
+                        mAppVersion = nav.Value.Trim();
                         break;
 
                     case "AppDescription":
