@@ -608,10 +608,9 @@ namespace QBWebConnector
             }
 
             //BUG 756813: We should allow other Hosts even if they are not "localhost"
-            if (theURL.IndexOf(GlobalConstants.CONST_HTTP_URL_PROTOCOL + "://" +
-                GlobalConstants.CONST_LOCAL_HOST_NAME) < 0 &&
-                theURL.IndexOf(GlobalConstants.CONST_HTTPS_URL_PROTOCOL + "://" +
-                GlobalConstants.CONST_LOCAL_HOST_NAME) < 0)
+            Regex regLocalhost = new Regex("^(" + GlobalConstants.CONST_HTTP_URL_PROTOCOL + "|" + GlobalConstants.CONST_HTTPS_URL_PROTOCOL +
+                ")://" + GlobalConstants.CONST_LOCAL_HOST_NAME + @"(:\d+)?(/|$)");
+            if (!regLocalhost.IsMatch(theURL))
             {
                 return false;
             }
@@ -634,7 +633,7 @@ namespace QBWebConnector
                 theURL = rest_authenticateURL;
             }
 
-            if (theURL.IndexOf(GlobalConstants.CONST_HTTPS_URL_PROTOCOL) < 0)
+            if (!theURL.StartsWith(GlobalConstants.CONST_HTTPS_URL_PROTOCOL + "://"))
             {
                 validateMsg = "The application " + AppName +
                     "'s Service URL is not on a secure (https) server";
@@ -646,7 +645,7 @@ namespace QBWebConnector
 
 
         /// <summary>
-        /// This method returns true if the IP lies in the range of Non-Routable 
+        /// This method returns true if the service URL's IP lies in the range of Non-Routable
         /// IPs mentioned in the constant values else returns false.
         /// </summary>
         /// <returns></returns>
@@ -682,7 +681,8 @@ namespace QBWebConnector
             {
                 if (IsThisNonRoutable(getIP(AppSupport)))
                 {
-                    return true;
+                    // A private support URL says nothing of where the service runs: go on with its checks.
+                    return false;
                 }
                 else
                 {

@@ -92,11 +92,14 @@ public class QWCReaderTests
     {
         Assert.True(Service("Local", "http://localhost:8080/qbwc", "http://localhost:8080/help", "").Validate());
         Assert.True(Service("Office", "https://192.168.1.5/qbwc", "https://192.168.1.5/help", "").Validate());
-        Assert.True(Service("Office", "https://svc.example.com/qbwc", "https://10.1.2.3/help", "").Validate());
     }
 
     [Theory]
     [InlineData("Plain", "http://svchost/qbwc", "http://svchost/help", "", "is not on a secure (https) server")]
+    [InlineData("Plain", "http://svchost/qbwc?next=https", "http://svchost/help", "", "is not on a secure (https) server")]
+    [InlineData("Plain", "http://localhost.example.com/qbwc", "http://localhost.example.com/help", "", "is not on a secure (https) server")]
+    [InlineData("Split", "https://svc.example.com/qbwc?from=http://localhost", "https://svc.other.com/help", "", "Support URL")]
+    [InlineData("Split", "https://svc.example.com/qbwc", "https://10.1.2.3/help", "", "Support URL")]
     [InlineData("ReservedMakerService", "https://svc.example.com/qbwc", "https://svc.example.com/help", "", "Invalid application name")]
     [InlineData("Split", "https://svchost/qbwc", "https://otherhost/help", "", "QBWC1073")]
     [InlineData("Split", "https://svc.example.com/qbwc", "https://svc.other.com/help", "", "Cannot check that the application Split's Service URL and Support URL")]
