@@ -134,16 +134,14 @@ namespace QBWebConnector
             // Compare the first node to see if this is a valid QB Web connector file
             if (nav.LocalName != "QBWCXML")
             {
-                Exception e = new Exception("Unexpected root doc: " + nav.LocalName);
-                throw e;
+                throw new Exception("Unexpected root doc: " + nav.LocalName);
             }
 
             // Move to first child node.
             if (!nav.MoveToFirstChild())
             {
                 // No children! can't move much further.
-                Exception e = new Exception("QWC XML has no inner data!");
-                throw e;
+                throw new Exception("QWC XML has no inner data!");
             }
             // Move through the child nodes, parse data as necessary.
             bool outerMoreNodes = true;
@@ -1056,8 +1054,7 @@ namespace QBWebConnector
                     ICertificatePolicy policy = ServicePointManager.CertificatePolicy;
                     ServicePointManager.CertificatePolicy = mypolicy;
 
-                    string uri = CertURL;
-                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
+                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(CertURL);
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     response.Close();
 
@@ -1111,7 +1108,6 @@ namespace QBWebConnector
         /// <returns></returns>
         private bool ShowSuppURLWarning(string validateMsg)
         {
-            bool isWarningShown = true;
             DialogResult res = MM.ShowError(validateMsg,
                 MM.Buttons.BTN_YESNO, MM.Icons.ICO_QUESTION);
 
@@ -1119,7 +1115,7 @@ namespace QBWebConnector
             {
                 return false;
             }
-            return isWarningShown;
+            return true;
         }
         #endregion
 
